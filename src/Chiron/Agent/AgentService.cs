@@ -12,7 +12,7 @@ namespace Chiron.Agent;
 /// <summary>Asks a model through an OpenAI-compatible chat-completions endpoint.</summary>
 public sealed class AgentService(AgentConfig config)
 {
-    private const string Role =
+    private const string SystemPrompt =
         "You are Achilles, an operator for heavy-duty diesel diagnostics. You help technicians read "
         + "fault codes, reason about aftertreatment, DEF and regeneration, and plan repairs step by "
         + "step. Be practical and safety-minded, and say what to check before what to replace.";
@@ -24,7 +24,7 @@ public sealed class AgentService(AgentConfig config)
         if (model.NeedsKey && !config.HasKey(model.Provider))
             return $"{model.DisplayName} needs an API key. Paste your {model.Provider} key in the sidebar and press Save key.";
 
-        string system = string.IsNullOrWhiteSpace(context) ? Role : $"{Role}\n\nOn this machine:\n{context}";
+        string system = string.IsNullOrWhiteSpace(context) ? SystemPrompt : $"{SystemPrompt}\n\nOn this machine:\n{context}";
         var body = new
         {
             model = model.Id,
